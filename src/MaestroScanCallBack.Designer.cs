@@ -1,0 +1,4 @@
+namespace MaestroConnector
+{
+    public delegate void MaestroScanCallBack(string intTotal, string media_key);
+}

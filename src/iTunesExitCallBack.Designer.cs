@@ -1,0 +1,4 @@
+namespace MaestroConnector
+{
+    public delegate void iTunesExitCallBack(string status);
+}
