@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Diagnostics;
 using System.Web;
 
-using IWshRuntimeLibrary;
 
 
 

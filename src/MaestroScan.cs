@@ -442,7 +442,7 @@ namespace MaestroConnector
         }
         
         //http send back
-        private string SubmitDocument(XmlDocument xmlinput, string URL)
+        internal static string SubmitDocument(XmlDocument xmlinput, string URL)
         {
             try
             {

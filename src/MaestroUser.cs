@@ -3,9 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Web;
 using System.Windows.Forms;
-using iTunesLib;
 using TagLib;
-using IWshRuntimeLibrary;
 
 namespace MaestroConnector {
     /**
