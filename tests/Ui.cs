@@ -36,5 +36,24 @@ namespace MaestroConnector.Tests
             window.Show();
             return window;
         }
+
+        /// <summary>A new window, signed in through its sign-in panel as a user does.</summary>
+        public static MainMaestroConnector SignIn(string username, string password, bool signOnStartup, bool runOnStartup)
+        {
+            MainMaestroConnector window = NewWindow();
+            window.textBoxUsername.Text = username;
+            window.textBoxPassword.Text = password;
+            window.checkBoxSignOnStartup.Checked = signOnStartup;
+            window.checkBoxRunOnStartup.Checked = runOnStartup;
+            window.buttonSignIn.PerformClick();
+            return window;
+        }
+
+        /// <summary>Ends a window as the tray's Exit does, so its workers stop.</summary>
+        public static void Close(MainMaestroConnector window)
+        {
+            window.LogoutActionAutoExitNow();
+            window.Dispose();
+        }
     }
 }

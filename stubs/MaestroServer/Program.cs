@@ -164,7 +164,7 @@ class Program
         }
         if (path.StartsWith("/avatars/") && path.EndsWith(".png"))
         {
-            using (Bitmap avatar = new Bitmap(64, 64))
+            using (Bitmap avatar = new Bitmap(48, 48))
             using (MemoryStream png = new MemoryStream())
             {
                 using (Graphics g = Graphics.FromImage(avatar)) { g.Clear(Color.SteelBlue); }
