@@ -4,7 +4,7 @@
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 cd "$here"
-for project in src stubs/MaestroServer tests; do dotnet build "$project" -nologo -v quiet -clp:ErrorsOnly; done
+for project in src stubs/MaestroServer tests; do dotnet build "$project" -nologo -v quiet; done
 gcc -shared -fPIC -o stubs/libuser32.so stubs/native/user32.c
 gcc -shared -fPIC -o stubs/libWININET.so stubs/native/wininet.c
 # Under Mono another process is known by its binary's name: the program runs through a copy of

@@ -235,7 +235,7 @@ namespace MaestroConnector
         {
             Post(delegate
             {
-                labelProgress.Text = (media_key == "done") ? "done" : intTotal;
+                labelProgress.Text = (media_key == "done") ? "done: " + intTotal : intTotal;
                 Log(media_key.Trim());
                 if (media_key == "done")
                 {

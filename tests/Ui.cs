@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -27,11 +28,14 @@ namespace MaestroConnector.Tests
             }
         }
 
-        /// <summary>A new window as a first start shows it, with no saved user.</summary>
+        /// <summary>A new window as a first start shows it, with no saved user, folders or media.</summary>
         public static MainMaestroConnector NewWindow()
         {
             Directory.CreateDirectory(DataFolder);
-            File.Delete(DataFolder + "maestro_connector_startup.xml");
+            foreach (string file in new[] { "maestro_connector_startup.xml", "maestro_folders_listener.xml", "maestro_media_listener.xml" })
+            {
+                File.Delete(DataFolder + file);
+            }
             MainMaestroConnector window = new MainMaestroConnector();
             window.Show();
             return window;
@@ -47,6 +51,23 @@ namespace MaestroConnector.Tests
             window.checkBoxRunOnStartup.Checked = runOnStartup;
             window.buttonSignIn.PerformClick();
             return window;
+        }
+
+        /// <summary>An empty folder of the test's own.</summary>
+        public static string NewFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "maestro_tests", name);
+            if (Directory.Exists(folder)) { Directory.Delete(folder, true); }
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>Makes a one-second tagged MP3 file with ffmpeg.</summary>
+        public static void Mp3(string path, string artist, string title)
+        {
+            Process ffmpeg = Process.Start("ffmpeg", "-nostdin -loglevel error -y -f lavfi -i sine=duration=1 -metadata artist=\"" + artist + "\" -metadata title=\"" + title + "\" \"" + path + "\"");
+            ffmpeg.WaitForExit();
+            Assert.Equal(0, ffmpeg.ExitCode);
         }
 
         /// <summary>Ends a window as the tray's Exit does, so its workers stop.</summary>
