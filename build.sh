@@ -4,12 +4,12 @@
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 cd "$here"
-for project in src stubs/MaestroServer tests; do dotnet build "$project" -nologo -v quiet; done
+for project in src stubs/MaestroServer tests; do dotnet build "$project" -nologo -v quiet -clp:ErrorsOnly; done
 gcc -shared -fPIC -o stubs/libuser32.so stubs/native/user32.c
 gcc -shared -fPIC -o stubs/libWININET.so stubs/native/wininet.c
 # Under Mono another process is known by its binary's name: the program runs through a copy of
 # mono named after it, so that a second start finds the first.
-for out in src/bin/Debug/net48 tests/bin/Debug/net48; do cp "$(readlink -f "$(command -v mono)")" "$out/MaestroConnector"; done
+for out in src/bin/Debug/net48 tests/bin/Debug/net48; do cp --remove-destination "$(readlink -f "$(command -v mono)")" "$out/MaestroConnector"; done
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 cp "$packages/xunit.runner.console/2.9.3/tools/net462/"* tests/bin/Debug/net48/
 stubs/cert.sh
