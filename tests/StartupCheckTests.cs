@@ -15,6 +15,8 @@ namespace MaestroConnector.Tests
             Ui.Mp3(folder + "/gone.mp3", "Gone", "Gone");
             Ui.Mp3(folder + "/kept.mp3", "Kept", "Kept");
             MainMaestroConnector window = Ui.SignIn("listener", "secret", false, false);
+            // The check that follows this first sign-in has ended once the window is connected.
+            Ui.WaitFor(() => window.labelStatus.Text == "Connected");
             window.AddFolder(folder);
             window.buttonScan.PerformClick();
             Ui.WaitFor(() => window.labelProgress.Text.StartsWith("done"));
