@@ -15,7 +15,7 @@ cp "$packages/xunit.runner.console/2.9.3/tools/net462/"* tests/bin/Debug/net48/
 stubs/cert.sh
 
 pids=""
-trap 'kill $pids 2>/dev/null' EXIT
+trap 'kill $pids 2>/dev/null || true' EXIT
 if [ -z "$DISPLAY" ]; then
     Xvfb :98 -screen 0 1024x768x24 >/dev/null 2>&1 &
     pids="$!"
