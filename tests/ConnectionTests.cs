@@ -35,6 +35,7 @@ namespace MaestroConnector.Tests
             Assert.Equal("Maestro Connector (Not Connected)", tray.Text);
             Assert.DoesNotContain("Connection failed", window.listBoxLog.Items.Cast<string>());
             Ui.Close(window);
+            tray.Dispose();
         }
 
         [Fact]

@@ -32,6 +32,8 @@ namespace MaestroConnector.Tests
             Ui.WaitFor(() => !window.Visible);
             Assert.False(window.IsDisposed);
             window.Dispose();
+            // Disposed here, not by the finalizer after the display connection is gone.
+            ((NotifyIcon)typeof(App).GetField("appIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app)).Dispose();
         }
 
         [Fact]
