@@ -133,15 +133,16 @@ class Program
                         + "<connector_server_ip>127.0.0.1</connector_server_ip><connector_server_port>17781</connector_server_port></user>");
                 case "/xml_update_files.php":
                     if (user == null) { return Xml("<error>Unknown user keys.</error>"); }
-                    string key = Sha1(Value(doc, "i") + Value(doc, "path"));
-                    lock (media) { media[key] = Value(doc, "path"); }
-                    Console.WriteLine("  " + key + " " + Value(doc, "path"));
+                    string file = Value(doc, "path"), key = Sha1(Value(doc, "i") + file);
+                    lock (media) { media[key] = file; }
+                    Console.WriteLine("  " + key + " " + file);
                     return Xml("<media_key>" + key + "</media_key>");
                 case "/xml_remove_file.php":
                     if (user == null) { return Xml("<error>Unknown user keys.</error>"); }
-                    lock (media) { media.Remove(Value(doc, "media_key")); }
-                    Console.WriteLine("  forgot " + Value(doc, "media_key"));
-                    return Xml("<removed>" + Value(doc, "media_key") + "</removed>");
+                    string forgotten = Value(doc, "media_key");
+                    lock (media) { media.Remove(forgotten); }
+                    Console.WriteLine("  forgot " + forgotten);
+                    return Xml("<removed>" + forgotten + "</removed>");
             }
             return null;
         }
