@@ -174,6 +174,7 @@ namespace MaestroConnector
                         checkFolderForNewFiles(xmlreader.Value, ref xpmedia);
                     }
                 }
+                xmlreader.Close();
             }
             catch (Exception e1)
             {

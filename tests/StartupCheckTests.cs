@@ -36,6 +36,13 @@ namespace MaestroConnector.Tests
             Assert.Matches("^[0-9a-f]{40}$", cache.SelectSingleNode("//file[filename='new.mp3']/media_key").InnerText);
             // build.sh keeps the stand-in's output in tests/bin/server.log.
             Assert.Contains("forgot " + goneKey, File.ReadAllText(Application.StartupPath + "/../../server.log"));
+            // The check has let go of the folders file, so Add Folder and Remove save the list shown.
+            string added = Ui.NewFolder("added");
+            window.AddFolder(added);
+            window.listBoxFolders.SelectedItem = folder;
+            window.buttonRemoveFolder.PerformClick();
+            Assert.Equal(new[] { added }, window.listBoxFolders.Items.Cast<string>());
+            Assert.Contains("<folders><folder>" + added + "</folder></folders>", File.ReadAllText(Ui.DataFolder + "maestro_folders_listener.xml"));
             Ui.Close(window);
         }
 
