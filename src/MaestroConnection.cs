@@ -27,6 +27,7 @@ namespace MaestroConnector
         private System.Timers.Timer connection_timer = new System.Timers.Timer();
         public bool is_running;
         public bool string_callback_ready;
+        private string pending_data = "";
 
         public enum InternetConnectionState : int
         {
@@ -172,7 +173,7 @@ namespace MaestroConnector
             try
             {
                 int myConnectorServerBytes = 0;
-                string RecvData = "";
+                string RecvData = pending_data;
                 string SongName = "";
                 string FilePath = "";
                 string FileType = "";
@@ -181,9 +182,19 @@ namespace MaestroConnector
                 string recv_string = "";
                 byte[] MyConnectorServerBuffer = new byte[256];
 
-                myConnectorServerBytes = myConnectorServerSocket.Receive(MyConnectorServerBuffer);
-                RecvData += Encoding.ASCII.GetString(MyConnectorServerBuffer, 0, myConnectorServerBytes);
+                // A message can come in pieces, or with the next one behind it: read up to the '|'
+                // after its last field (the sixth for a stream or artwork request, the second for a
+                // heartbeat) and keep what follows for the next call.
                 string[] Split = RecvData.Split('|');
+                int fields;
+                while (Split.Length <= (fields = Split[0] == "2" ? 2 : (Split[0] == "1" || Split[0] == "3") ? 6 : 1))
+                {
+                    myConnectorServerBytes = myConnectorServerSocket.Receive(MyConnectorServerBuffer);
+                    if (myConnectorServerBytes == 0) { break; }
+                    RecvData += Encoding.ASCII.GetString(MyConnectorServerBuffer, 0, myConnectorServerBytes);
+                    Split = RecvData.Split('|');
+                }
+                pending_data = Split.Length > fields ? String.Join("|", Split, fields, Split.Length - fields) : "";
                 switch (Split[0])
                 {
                     case "1": //file stream

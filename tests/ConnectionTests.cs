@@ -45,6 +45,15 @@ namespace MaestroConnector.Tests
             Send(connector, "2|7|");
             Assert.Equal("|2|7|", Receive(connector));
             Assert.Contains("Media Server Online", Statuses());
+
+            // A heartbeat in two pieces, then the rest of it with two more behind it.
+            connector.ReceiveTimeout = 10000;
+            Send(connector, "2|1");
+            Thread.Sleep(200);
+            Send(connector, "0|2|11|2|12|");
+            string answers = "", answer;
+            while (answers.Length < 18 && (answer = Receive(connector)) != "") { answers += answer; }
+            Assert.Equal("|2|10||2|11||2|12|", answers);
         }
 
         [Fact]
