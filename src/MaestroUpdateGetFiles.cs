@@ -66,6 +66,10 @@ namespace MaestroConnector
                         //[1] = version
                         //[2] = hash
                         string file_name = file_parts[0].Trim();
+                        if (file_name.IndexOfAny(new char[] { '\\', '/' }) >= 0)//only files of the application folder itself are updated
+                        {
+                            continue;
+                        }
                         new Version(file_parts[1].Trim());
                         string file_hash = file_parts[2].Trim();
 
