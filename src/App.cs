@@ -139,7 +139,7 @@ namespace MaestroConnector
             }
             else
             {
-                XmlTextReader tempReader;
+                XmlTextReader tempReader = null;
                 try
                 {
                     tempReader = new XmlTextReader(loginFile);
@@ -157,6 +157,7 @@ namespace MaestroConnector
                 }
                 catch
                 {
+                    if (tempReader != null) { tempReader.Close(); }
                     appIcon.ShowBalloonTip(100, mainWindowName, "The Maestro Connector will continue to run in the background. " + "Right-Click Exit in the system tray icon to close the application.", ToolTipIcon.None);
                 }
             }

@@ -66,6 +66,7 @@ namespace MaestroConnector
             else
             {
                 is_running = false;
+                myConnectorServerSocket.Close();
                 connection_timer.Stop();
                 CallBackMethod("Connection timeout");
                 ping_timer.Stop();
@@ -80,6 +81,7 @@ namespace MaestroConnector
                 CallBackMethod("Connection timeout");
                 ping_timer.Stop();
                 is_running = false;
+                myConnectorServerSocket.Close();
                 CallBackMethod("Connection failed");
             }
             else
@@ -133,6 +135,7 @@ namespace MaestroConnector
             }
             catch (Exception)
             {
+                myConnectorServerSocket.Close();
                 return false;
             }
             if (myConnectorServerSocket != null)

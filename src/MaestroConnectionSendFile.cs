@@ -52,7 +52,15 @@ namespace MaestroConnector
             System.IO.Directory.CreateDirectory(data_dir);
 
             string media_xml_file = data_dir + "\\maestro_media_" + my_username + ".xml";
-            xml_media.Load(media_xml_file);
+            try
+            {
+                xml_media.Load(media_xml_file);
+            }
+            catch (Exception)
+            {
+                CallBackMethod("Requested media not found, please rescan your media.");
+                return;
+            }
 
             XmlNodeReader nreader2 = new XmlNodeReader(xml_media);
 
@@ -81,6 +89,7 @@ namespace MaestroConnector
                 }
             }
 
+            TcpClient tcpmedia = null;
             try
             {
                 
@@ -128,7 +137,7 @@ namespace MaestroConnector
                 }
 
                 //connect to media buffer
-                TcpClient tcpmedia = new TcpClient(request_media_buffer_ip, Int32.Parse("0" + request_media_buffer_port)); //connect to media buffer ip/port
+                tcpmedia = new TcpClient(request_media_buffer_ip, Int32.Parse("0" + request_media_buffer_port)); //connect to media buffer ip/port
                 tcpmedia.SendBufferSize = 20480;
                 tcpmedia.ReceiveBufferSize = 20480;
 
@@ -177,6 +186,7 @@ namespace MaestroConnector
                 }
                 catch (Exception ex1)
                 {
+                    tcpmedia.Close();
                 }
 
                 pB.StandardOutput.Close();
@@ -184,6 +194,7 @@ namespace MaestroConnector
             }
             catch (Exception ex)
             {
+                if (tcpmedia != null) { tcpmedia.Close(); }
                 CallBackMethod("Connection failed");
             }
         }
