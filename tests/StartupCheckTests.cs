@@ -50,6 +50,9 @@ namespace MaestroConnector.Tests
         public void AtStartTheUpdateCheckFetchesMissingAndChangedFilesAndLeavesMatchingOnes()
         {
             string app = Application.StartupPath + "/", served = app + "../../../../stubs/updates/";
+            // Earlier tests' windows may still be in their own update checks of this folder: let them end.
+            System.DateTime quiet = System.DateTime.Now.AddSeconds(1);
+            Ui.WaitFor(() => System.DateTime.Now > quiet);
             File.Delete(app + "maestro_update_info.txt");
             File.WriteAllText(app + "maestro_update_notes.txt", "old notes");
 
