@@ -166,6 +166,7 @@ namespace MaestroConnector
             }
             catch (Exception)
             {
+                s.Close();
                 return null;
             }
             return s;
