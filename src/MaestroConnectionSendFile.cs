@@ -186,7 +186,6 @@ namespace MaestroConnector
                 }
                 catch (Exception ex1)
                 {
-                    tcpmedia.Close();
                 }
 
                 pB.StandardOutput.Close();
@@ -194,8 +193,11 @@ namespace MaestroConnector
             }
             catch (Exception ex)
             {
-                if (tcpmedia != null) { tcpmedia.Close(); }
                 CallBackMethod("Connection failed");
+            }
+            finally
+            {
+                if (tcpmedia != null) { tcpmedia.Close(); }
             }
         }
     }
