@@ -133,6 +133,7 @@ namespace MaestroConnector.Tests
         // The cache as a scan writes it, with one file under Key.
         private static void Cache(string path)
         {
+            Directory.CreateDirectory(Ui.DataFolder);
             File.WriteAllText(Ui.DataFolder + "maestro_media_streamer.xml", "<maestro_filelist><file><media_key>" + Key + "</media_key><filename>song.mp3</filename><path>"
                 + HttpUtility.HtmlEncode(HttpUtility.HtmlEncode(path)) + "</path></file></maestro_filelist>");
         }
