@@ -179,11 +179,10 @@ namespace MaestroConnector
                 int myConnectorServerBytes = 0;
                 string RecvData = pending_data;
                 string SongName = "";
-                string FilePath = "";
-                string FileType = "";
+                string MediaBufferIp = "";
+                string MediaBufferPort = "";
                 string IpAddress = "";
                 string MediaServerPort = "";
-                string recv_string = "";
                 byte[] MyConnectorServerBuffer = new byte[256];
 
                 // A message can come in pieces, or with the next one behind it: read up to the '|'
@@ -203,18 +202,18 @@ namespace MaestroConnector
                 {
                     case "1": //file stream
                         SongName = Split[1];
-                        FilePath = Split[2];
-                        FileType = Split[3];
+                        MediaBufferIp = Split[2];
+                        MediaBufferPort = Split[3];
                         IpAddress = Split[4];
                         MediaServerPort = Split[5];
 
                         string song_id = SongName.Substring(0, 40);
-                        string ss_connect_string = "|2|" + my_user_id_key + "|" + my_user_client_key + "|" + IpAddress + "|" + MediaServerPort + "|";
-                        MaestroConnectionSendFileCallBack ss = new MaestroConnectionSendFileCallBack(MaestroConnectionSendFileLocal);
-                        MaestroConnectionSendFile SendFile = new MaestroConnectionSendFile(ss, song_id, ss_connect_string, FilePath, FileType, my_username, Split[0]);
-                        Thread npSS = new Thread(new
+                        string buffer_connect_string = "|2|" + my_user_id_key + "|" + my_user_client_key + "|" + IpAddress + "|" + MediaServerPort + "|";
+                        MaestroConnectionSendFileCallBack send_file_callback = new MaestroConnectionSendFileCallBack(MaestroConnectionSendFileLocal);
+                        MaestroConnectionSendFile SendFile = new MaestroConnectionSendFile(send_file_callback, song_id, buffer_connect_string, MediaBufferIp, MediaBufferPort, my_username, Split[0]);
+                        Thread send_file_thread = new Thread(new
                         ThreadStart(SendFile.BeginProcessing));
-                        npSS.Start();
+                        send_file_thread.Start();
                         break;
                     case "2": //heartbeat
                         string return_string = "|2|" + Split[1] + "|";
@@ -223,18 +222,18 @@ namespace MaestroConnector
                         break;
                     case "3": //artwork
                         SongName = Split[1];
-                        FilePath = Split[2];
-                        FileType = Split[3];
+                        MediaBufferIp = Split[2];
+                        MediaBufferPort = Split[3];
                         IpAddress = Split[4];
                         MediaServerPort = Split[5];
 
                         string artwork_id = SongName.Substring(0, 40);
-                        string artwork_ss_connect_string = "|2|" + my_user_id_key + "|" + my_user_client_key + "|" + IpAddress + "|" + MediaServerPort + "|";
-                        MaestroConnectionSendFileCallBack artwork_ss = new MaestroConnectionSendFileCallBack(MaestroConnectionSendFileLocal);
-                        MaestroConnectionSendFile SendArtwork = new MaestroConnectionSendFile(artwork_ss, artwork_id, artwork_ss_connect_string, FilePath, FileType, my_username, Split[0]);
-                        Thread artwork_npSS = new Thread(new
+                        string artwork_buffer_connect_string = "|2|" + my_user_id_key + "|" + my_user_client_key + "|" + IpAddress + "|" + MediaServerPort + "|";
+                        MaestroConnectionSendFileCallBack artwork_callback = new MaestroConnectionSendFileCallBack(MaestroConnectionSendFileLocal);
+                        MaestroConnectionSendFile SendArtwork = new MaestroConnectionSendFile(artwork_callback, artwork_id, artwork_buffer_connect_string, MediaBufferIp, MediaBufferPort, my_username, Split[0]);
+                        Thread artwork_thread = new Thread(new
                         ThreadStart(SendArtwork.BeginProcessing));
-                        artwork_npSS.Start();
+                        artwork_thread.Start();
                         break;
                     default:
                         myConnectorServerSocket.Close();

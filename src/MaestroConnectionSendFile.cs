@@ -30,7 +30,7 @@ namespace MaestroConnector
             string my_request_header,
             string my_request_media_buffer_ip,
             string my_request_media_buffer_port,
-            string my_my_username,
+            string username,
             string media_type)
         {
             CallBackMethod = cb;
@@ -39,7 +39,7 @@ namespace MaestroConnector
             request_header = my_request_header;
             request_media_buffer_ip = my_request_media_buffer_ip;
             request_media_buffer_port = my_request_media_buffer_port;
-            my_username = my_my_username;
+            my_username = username;
         }
 
         public void BeginProcessing()
@@ -62,22 +62,22 @@ namespace MaestroConnector
                 return;
             }
 
-            XmlNodeReader nreader2 = new XmlNodeReader(xml_media);
+            XmlNodeReader nreader = new XmlNodeReader(xml_media);
 
-            while (nreader2.Read())
+            while (nreader.Read())
             {
-                if (nreader2.NodeType == XmlNodeType.Element && nreader2.LocalName == "file")
+                if (nreader.NodeType == XmlNodeType.Element && nreader.LocalName == "file")
                 {
-                    nreader2.Read();
-                    if (nreader2.NodeType == XmlNodeType.Element && nreader2.LocalName == "media_key")
+                    nreader.Read();
+                    if (nreader.NodeType == XmlNodeType.Element && nreader.LocalName == "media_key")
                     {
-                        if (nreader2.ReadInnerXml() == media_key)
+                        if (nreader.ReadInnerXml() == media_key)
                         {
-                            while (nreader2.Read())
+                            while (nreader.Read())
                             {
-                                if (nreader2.NodeType == XmlNodeType.Element && nreader2.LocalName == "path")
+                                if (nreader.NodeType == XmlNodeType.Element && nreader.LocalName == "path")
                                 {
-                                    media_path = nreader2.ReadInnerXml();
+                                    media_path = nreader.ReadInnerXml();
                                     media_path = media_path.Replace("&amp;", "&");
                                     media_path = HttpUtility.HtmlDecode(media_path);
                                     break;
@@ -93,7 +93,7 @@ namespace MaestroConnector
             try
             {
                 
-                nreader2.Close();
+                nreader.Close();
 
                 if (media_path == null || media_path == "")
                 {
@@ -154,13 +154,13 @@ namespace MaestroConnector
                 }
 
                 //run ffmpeg
-                Process pB = new Process();
-                pB.StartInfo.FileName = "ffmpeg.exe";
-                pB.StartInfo.Arguments = arguments;
-                pB.StartInfo.UseShellExecute = false;
-                pB.StartInfo.CreateNoWindow = true;
-                pB.StartInfo.RedirectStandardOutput = true;
-                pB.Start();
+                Process ffmpeg = new Process();
+                ffmpeg.StartInfo.FileName = "ffmpeg.exe";
+                ffmpeg.StartInfo.Arguments = arguments;
+                ffmpeg.StartInfo.UseShellExecute = false;
+                ffmpeg.StartInfo.CreateNoWindow = true;
+                ffmpeg.StartInfo.RedirectStandardOutput = true;
+                ffmpeg.Start();
 
                 //begin sending data to media buffer
                 try
@@ -176,7 +176,7 @@ namespace MaestroConnector
 
                     byte[] readBuffer = new byte[20480];
                     int numBytesRead;
-                    while ((numBytesRead = pB.StandardOutput.BaseStream.Read(readBuffer, 0, readBuffer.Length)) > 0)
+                    while ((numBytesRead = ffmpeg.StandardOutput.BaseStream.Read(readBuffer, 0, readBuffer.Length)) > 0)
                     {
                         networkStream.Write(readBuffer, 0, numBytesRead);
                     }
@@ -188,8 +188,8 @@ namespace MaestroConnector
                 {
                 }
 
-                pB.StandardOutput.Close();
-                pB.Close();
+                ffmpeg.StandardOutput.Close();
+                ffmpeg.Close();
             }
             catch (Exception ex)
             {
