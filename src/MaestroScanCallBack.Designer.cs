@@ -1,4 +1,4 @@
 namespace MaestroConnector
 {
-    public delegate void MaestroScanCallBack(string intTotal, string media_key);
+    public delegate void MaestroScanCallBack(string progress, string status);
 }

@@ -231,13 +231,13 @@ namespace MaestroConnector
         ////////////////////////////////////////////////////////////////////////////////////////////////
         //    worker callbacks: they come on the worker's thread and are handed to the window's
         ////////////////////////////////////////////////////////////////////////////////////////////////
-        private void ScanCallBack(string intTotal, string media_key)
+        private void ScanCallBack(string progress, string status)
         {
             Post(delegate
             {
-                labelProgress.Text = (media_key == "done") ? "done: " + intTotal : intTotal;
-                Log(media_key.Trim());
-                if (media_key == "done")
+                labelProgress.Text = (status == "done") ? "done: " + progress : progress;
+                Log(status.Trim());
+                if (status == "done")
                 {
                     buttonScan.Enabled = true;
                     pictureBoxLoading.Visible = false;
