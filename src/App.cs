@@ -104,8 +104,8 @@ namespace MaestroConnector
         {
             // The relative path is resolved against the working directory. This is outside any
             // try, so a missing file makes Start throw.
-            Icon appMaestroConnectorOnlineIcon = new Icon(@"offline.ico");
-            appIcon.Icon = appMaestroConnectorOnlineIcon;
+            Icon appMaestroConnectorOfflineIcon = new Icon(@"offline.ico");
+            appIcon.Icon = appMaestroConnectorOfflineIcon;
             appIcon.Text = "Maestro Connector (Not Connected)";
 
 
