@@ -258,7 +258,6 @@ namespace MaestroConnector
                     song_channels = "";
                 }
                 try{
-                    bool is_wma = (extention.ToLower() == ".wma");
                     song_is_protected = "";
                 }catch(Exception e){
                     song_is_protected = "";
@@ -338,20 +337,20 @@ namespace MaestroConnector
                 //add to media xml
                 string media_key_returned = "";
                 
-                XmlDocument vidmethodxmldoc = new XmlDocument();
+                XmlDocument result_xmldoc = new XmlDocument();
                 // If the upload failed, SubmitDocument returns null and LoadXml throws. The outer
                 // catch then reports the file as not scanned, and no cache entry is added for it.
-                vidmethodxmldoc.LoadXml(result);
+                result_xmldoc.LoadXml(result);
                 
                 
-                XmlNodeReader xr = new XmlNodeReader(vidmethodxmldoc);
+                XmlNodeReader xr = new XmlNodeReader(result_xmldoc);
                 XmlNodeType nt;
                 
                 
                 //look for the returned media key
                 while(xr.Read()){
                     nt = xr.NodeType;
-                    if(xr.Name.ToString()=="media_key" && nt == XmlNodeType.Element){
+                    if(xr.Name=="media_key" && nt == XmlNodeType.Element){
                         media_key_returned = xr.ReadElementContentAsString();
                         break;
                     }
@@ -455,9 +454,7 @@ namespace MaestroConnector
                 byte[] responseArray = webClient.UploadData(URL, byteArray);
                 
                 // The response is decoded as ASCII, so any non-ASCII bytes in it become '?'.
-                string this_return_data = System.Text.Encoding.ASCII.GetString(responseArray);
-                
-                return this_return_data;
+                return System.Text.Encoding.ASCII.GetString(responseArray);
                 
             }
             catch

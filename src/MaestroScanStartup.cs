@@ -317,8 +317,8 @@ namespace MaestroConnector
                 try
                 {
                     duration = media_file.Properties.Duration.ToString();
-                    int Dotpostion1 = duration.IndexOf(".");
-                    duration = duration.Substring(0, Dotpostion1);
+                    int dot_position = duration.IndexOf(".");
+                    duration = duration.Substring(0, dot_position);
                 }
                 catch (Exception e9)
                 {
@@ -436,7 +436,7 @@ namespace MaestroConnector
                 {
                     XmlNodeType nType = nreader.NodeType;
 
-                    if (nreader.Name.ToString() == "media_key" && nType == XmlNodeType.Element)
+                    if (nreader.Name == "media_key" && nType == XmlNodeType.Element)
                     {
                         new_media_key = nreader.ReadElementContentAsString();
                         break;
