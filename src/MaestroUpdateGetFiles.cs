@@ -84,12 +84,10 @@ namespace MaestroConnector
                             HashAlgorithm hashAlgorithm = HashAlgorithm.Create("MD5");
 
                             FileStream fs = new FileStream(application_path + file_name, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                            StreamReader sr = new StreamReader(fs);
 
                             string computed_hash = BitConverter.ToString(hashAlgorithm.ComputeHash(fs)).Replace("-", "");
 
-                            //close the streams
-                            sr.Close();
+                            //close the stream
                             fs.Close();
 
                             if (file_hash != computed_hash)
