@@ -51,9 +51,9 @@ namespace MaestroConnector.Tests
             Send(connector, "2|1");
             Thread.Sleep(200);
             Send(connector, "0|2|11|2|12|");
-            string answers = "", answer;
-            while (answers.Length < 18 && (answer = Receive(connector)) != "") { answers += answer; }
-            Assert.Equal("|2|10||2|11||2|12|", answers);
+            string expected = "|2|10||2|11||2|12|", answers = "", answer;
+            while (answers.Length < expected.Length && (answer = Receive(connector)) != "") { answers += answer; }
+            Assert.Equal(expected, answers);
         }
 
         [Fact]
